@@ -52,13 +52,20 @@ namespace Win32PrintComponent
                 // start at the page origin.
                 pd.PrinterSettings.DefaultPageSettings.Margins = new Margins(0, 0, 0, 0);
 
+                // The paper is the badge's size, from the host's design or the default.
+                BadgeDesign badgeDesign = GetBadgeDesignDataForPaperSize();
+                pd.DefaultPageSettings.PaperSize = new PaperSize("Badge", MillimetersToHundredthsOfInches((double)badgeDesign.Width), MillimetersToHundredthsOfInches((double)badgeDesign.Height));
+
                 if (pd.PrinterSettings.IsValid)
                 {
                     pd.Print();
                 }
+                else
+                {
+                    throw new InvalidPrinterException(pd.PrinterSettings);
+                }
 
-                // If the printer settings are invalid, Print is never called and EndPrint never
-                // fires, so this wait would not return.
+                // Only a started print gets here, and its EndPrint sets the event.
                 resetEvent.WaitOne();
             }
             catch (Exception ex)
