@@ -90,16 +90,17 @@ namespace Win32PrintComponent.Tests
         }
 
         [Theory]
-        [InlineData(null, null, null)]
-        [InlineData("PRINT", "/no/such/badge.png", null)]
-        [InlineData("PRINT", "badge.png", "/no/such/cups.sock")]
-        public void FailureIsReportedAndNothingPrints(string win32Test, string fileToPrint, string cupsServer)
+        [InlineData(null, null)]
+        [InlineData("/no/such/badge.png", null)]
+        [InlineData("badge.png", "/no/such/cups.sock")]
+        public void FailureIsReportedAndNothingPrints(string fileToPrint, string cupsServer)
         {
             EmptyPrinter();
+            // No file to print stands for a host that left out Win32Test.
             var settings = new JObject();
-            if (win32Test != null)
+            if (fileToPrint != null)
             {
-                settings["Win32Test"] = win32Test;
+                settings["Win32Test"] = "PRINT";
                 settings["FileToPrint"] = Path.Combine(Here, fileToPrint);
             }
 

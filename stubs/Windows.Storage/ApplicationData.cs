@@ -23,20 +23,9 @@ namespace Windows.Storage
     public class PropertySet
     {
         private static readonly string path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Win32PrintComponent", "settings.json");
-        private Dictionary<string, object> values;
-
-        private Dictionary<string, object> Values
-        {
-            get
-            {
-                // Read on first use, so that what the host wrote before starting the helper is seen.
-                if (values == null)
-                {
-                    values = File.Exists(path) ? JsonConvert.DeserializeObject<Dictionary<string, object>>(File.ReadAllText(path)) : new Dictionary<string, object>();
-                }
-                return values;
-            }
-        }
+        // Read when the settings are first used, so that what the host wrote before starting the
+        // helper is seen.
+        private readonly Dictionary<string, object> values = File.Exists(path) ? JsonConvert.DeserializeObject<Dictionary<string, object>>(File.ReadAllText(path)) : new Dictionary<string, object>();
 
         public object this[string key]
         {
@@ -44,20 +33,20 @@ namespace Windows.Storage
             {
                 // A missing key gives null, as UWP's local settings do.
                 object value;
-                return Values.TryGetValue(key, out value) ? value : null;
+                return values.TryGetValue(key, out value) ? value : null;
             }
             set
             {
                 // Written on every set, so the host reads the answer once the helper has exited.
-                Values[key] = value;
+                values[key] = value;
                 Directory.CreateDirectory(Path.GetDirectoryName(path));
-                File.WriteAllText(path, JsonConvert.SerializeObject(Values, Formatting.Indented));
+                File.WriteAllText(path, JsonConvert.SerializeObject(values, Formatting.Indented));
             }
         }
 
         public bool ContainsKey(string key)
         {
-            return Values.ContainsKey(key);
+            return values.ContainsKey(key);
         }
     }
 }
