@@ -41,8 +41,8 @@ namespace Win32PrintComponent
 
                 // Print the file
                 PrintDocument pd = new PrintDocument();
-                pd.PrintPage += new PrintPageEventHandler(PrintImage);
-                pd.EndPrint += new PrintEventHandler((sender, e) => resetEvent.Set());
+                pd.PrintPage += PrintImage;
+                pd.EndPrint += (sender, e) => resetEvent.Set();
 
                 // Orientation follows the image shape, e.g. 600x400 pixels prints landscape; a
                 // square image stays portrait.
